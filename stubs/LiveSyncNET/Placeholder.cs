@@ -1,0 +1,1 @@
+namespace LiveSyncNET { public class Placeholder {} }
