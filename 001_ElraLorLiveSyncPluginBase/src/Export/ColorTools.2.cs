@@ -3,7 +3,7 @@ using System.Numerics;
 
 namespace ElraLor.LiveSync.PluginBase.Export
 {
-    public static class ColorTools
+    public static partial class ColorTools
     {
         /// <summary>
         /// Converts Color temperature to actual RGB

@@ -2,7 +2,7 @@ using ElraLor.LiveSync.PluginBase.Model;
 
 namespace ElraLor.LiveSync.PluginBase.Export
 {
-    public class SceneStatistics
+    public partial class SceneStatistics
     {
         /// <summary>
         /// Sums point counts of mesh instances in this node and all descendants; shared geometry is

@@ -11,27 +11,9 @@ namespace ElraLor.LiveSync.PluginBase.LiveSync
     /// <summary>
     /// Manages Axogram - answers for its detection, launch and execution of commands.
     /// </summary>
-    public class AxogramManager : IDisposable
+    public partial class AxogramManager : IDisposable
     {
-        private readonly ILogger<AxogramManager> _logger;
-        private readonly IFileProvider _fileProvider;
-        private readonly IProcessProvider _processProvider;
-        private readonly IRegistryProvider _registryProvider;
-        private readonly IActApp _actApp;
-        private readonly IDriverUtility _driverUtility;
-        private readonly PluginConfiguration _pluginConfiguration;
         private IProcess axogramProcess;
-
-        public AxogramManager(ILogger<AxogramManager> logger, IFileProvider fileProvider, IProcessProvider processProvider, IRegistryProvider registryProvider, IActApp actApp, IDriverUtility driverUtility, PluginConfiguration pluginConfiguration)
-        {
-            _logger = logger;
-            _fileProvider = fileProvider;
-            _processProvider = processProvider;
-            _registryProvider = registryProvider;
-            _actApp = actApp;
-            _driverUtility = driverUtility;
-            _pluginConfiguration = pluginConfiguration;
-        }
 
         /// <summary>
         /// Safe to call more than once; the field is cleared so a repeated call does not dispose
@@ -163,23 +145,6 @@ namespace ElraLor.LiveSync.PluginBase.LiveSync
             return false;
         }
 
-        private bool IsDevModeEnabled()
-        {
-            if (OperatingSystem.IsWindows())
-            {
-                // The key is per CAD host, so dev mode can be on for one host and off for another.
-                using (var actAppKey = _registryProvider.CurrentUser.OpenSubKey($@"Software\Act-3D\Axogram\{_pluginConfiguration.CadHostName}"))
-                {
-                    var devMode = actAppKey?.GetValue("dev_mode");
-                    // Convert.ToBoolean returns false for null, so a missing key or value means
-                    // dev mode is off; a non-boolean string throws FormatException.
-                    return Convert.ToBoolean(devMode);
-                }
-            }
-
-            return false;
-        }
-
         private bool TestAxogramPath(string directory, out string livePath)
         {
             // For directory C:\Tools this gives C:\Tools\Axogram\Axogram.exe.
@@ -199,13 +164,5 @@ namespace ElraLor.LiveSync.PluginBase.LiveSync
             return axogramProcess != null;
         }
 
-        /// <summary>
-        /// Validates the graphics drivers.
-        /// </summary>
-        /// <returns>True if the graphics drivers are valid</returns>
-        public bool ValidateDrivers()
-        {
-            return _driverUtility.ValidateGraphicsDrivers();
-        }
     }
 }

@@ -20,7 +20,7 @@ namespace ElraLor.LiveSync.PluginBase.LiveSync;
 /// launches the executable with the appropriate command-line flags, and notifies it when a CAD document
 /// is created so the Viewer can react appropriately.
 /// </summary>
-public class AxogramManager
+public partial class AxogramManager
 {
     /// <summary>
     /// All collaborators are injected once and never reassigned, so one instance can serve repeated

@@ -1,3 +1,5 @@
+using LiveSyncNET;
+
 namespace ElraLor.LiveSync.PluginBase.LiveSync;
 
 /// <summary>

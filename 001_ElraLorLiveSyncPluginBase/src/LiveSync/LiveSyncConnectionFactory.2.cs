@@ -5,7 +5,7 @@ namespace ElraLor.LiveSync.PluginBase.LiveSync
     /// <summary>
     /// This class implements default LiveSync connection factory.
     /// </summary>
-    public class LiveSyncConnectionFactory : ILiveSyncConnectionFactory
+    public partial class LiveSyncConnectionFactory : ILiveSyncConnectionFactory
     {
         private readonly ILiveSyncLogger _liveSyncLogger;
 

@@ -7,15 +7,6 @@ using LiveSyncNET;
 namespace ElraLor.LiveSync.PluginBase.LiveSync;
 
 /// <inheritdoc/>
-public class LiveSyncConnectionFactory : ILiveSyncConnectionFactory
+public partial class LiveSyncConnectionFactory : ILiveSyncConnectionFactory
 {
-    private readonly ILiveSyncLogger _liveSyncLogger;
-
-    public LiveSyncConnectionFactory(ILiveSyncLogger liveSyncLogger)
-    {
-        _liveSyncLogger = liveSyncLogger;
-    }
-
-    /// <inheritdoc/>
-    public ILiveSyncProducer CreateConnection(IProducer producer) => LiveSyncProducer.Create(producer, _liveSyncLogger);
 }

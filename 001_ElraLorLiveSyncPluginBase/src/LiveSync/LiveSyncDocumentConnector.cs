@@ -254,7 +254,7 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
     }
 
     private void CollectSceneContent(SceneNode node,
-                                     out List<(MeshInstance, Matrix4x4)> meshes,
+                                     out List<(MeshInstance instance, Matrix4x4 transform)> meshes,
                                      out List<(ContentDescriptor, LightData, Matrix4x4, string)> lights)
     {
         meshes = new List<(MeshInstance, Matrix4x4)>();

@@ -8,15 +8,6 @@ using Windows.Win32;
 
 namespace ElraLor.LiveSync.PluginBase.LiveSync;
 
-public class LiveSyncUtils
+public partial class LiveSyncUtils
 {
-  [SupportedOSPlatform("windows5.0")]
-  public static unsafe ulong HashString(string str)
-  {
-    ulong* pValue = stackalloc ulong[1];
-    var data = MemoryMarshal.AsBytes(str.AsSpan());
-    var result = MemoryMarshal.AsBytes(new Span<ulong>(pValue, 1));
-    PInvoke.HashData(data, result).ThrowOnFailure();
-    return *pValue;
-  }
 }

@@ -15,7 +15,7 @@ using Microsoft.Extensions.Logging;
 
 namespace ElraLor.LiveSync.PluginBase.LiveSync
 {
-  public static class LiveSyncWriter
+  public static partial class LiveSyncWriter
   {
     /// <summary>
     /// Sizes the asset by index count and point count, then copies indices and the position, normal

@@ -5,7 +5,7 @@ using LiveSyncNET;
 
 namespace ElraLor.LiveSync.PluginBase.LiveSync
 {
-    public class NativeActApp : IActApp
+    public partial class NativeActApp : IActApp
     {
         public bool RegisterApp(ActAppType type, ActAppVariant variant, ActAppRole role, Version version)
         {
@@ -65,18 +65,7 @@ namespace ElraLor.LiveSync.PluginBase.LiveSync
     /// <summary>
     /// Read-only view over a native app info copied at construction.
     /// </summary>
-    public class NativeActAppInfo : IActAppInfo
+    public partial class NativeActAppInfo : IActAppInfo
     {
-        private ActAppInfo info;
-
-        public NativeActAppInfo(ActAppInfo info)
-        {
-            this.info = info;
-        }
-
-        public Version Version => info.Version;
-        public ulong Hwnd => info.Hwnd;
-        public string Executable => info.Executable;
-        public ActAppType Type => info.Type;
     }
 }

@@ -7,7 +7,7 @@ using LiveSyncNET;
 
 namespace ElraLor.LiveSync.PluginBase.LiveSync;
 
-public class NativeActAppInfo : IActAppInfo
+public partial class NativeActAppInfo : IActAppInfo
 {
   private readonly ActAppInfo info;
 

@@ -22,7 +22,7 @@ public class FileLoggerProvider : ILoggerProvider, ISupportExternalScope
 	{
 		// Uses the user's TEMP variable; if it is unset, Combine skips the null and the path
 		// becomes relative.
-		var folderPath = Path.Combine(TempPath.GetRealTempPath(), "Act-3D", configuration.Path);
+		var folderPath = Path.Combine(TempPath.GetRealTempPath() ?? "", "Act-3D", configuration.Path);
 		var pid = Process.GetCurrentProcess().Id;
 
 		var fileName = $"{configuration.FilePrefix}_{DateTime.Now:yyyy-MM-dd_HH-mm-ss}_{pid}.log";

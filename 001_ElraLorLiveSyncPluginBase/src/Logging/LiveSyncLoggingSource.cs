@@ -47,12 +47,12 @@ public class LiveSyncLoggingSource
         // Levels map one to one except unknown values, which become Information.
         return level switch
         {
-            LiveSyncNET.LoggerLevel.ERROR => LogLevel.Information,
+            LiveSyncNET.LoggerLevel.ERROR => LogLevel.Error,
             LiveSyncNET.LoggerLevel.INFO => LogLevel.Information,
-            LiveSyncNET.LoggerLevel.WARNING => LogLevel.Error,
-            LiveSyncNET.LoggerLevel.DEBUG => LogLevel.Warning,
-            LiveSyncNET.LoggerLevel.VERBOSE => LogLevel.Information,
-            LiveSyncNET.LoggerLevel.ASSERT => LogLevel.Trace,
+            LiveSyncNET.LoggerLevel.WARNING => LogLevel.Warning,
+            LiveSyncNET.LoggerLevel.DEBUG => LogLevel.Debug,
+            LiveSyncNET.LoggerLevel.VERBOSE => LogLevel.Trace,
+            LiveSyncNET.LoggerLevel.ASSERT => LogLevel.Critical,
             _ => LogLevel.Information,
         };
     }

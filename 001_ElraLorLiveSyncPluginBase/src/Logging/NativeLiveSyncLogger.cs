@@ -1,4 +1,5 @@
 using System;
+using LiveSyncNET;
 using Microsoft.Extensions.Logging;
 
 namespace ElraLor.LiveSync.PluginBase.Logging;

@@ -8,7 +8,7 @@ using System.Numerics;
 namespace ElraLor.LiveSync.PluginBase.Export.Materials;
 
 // ReSharper disable InconsistentNaming
-public record MaterialAppearance
+public partial record MaterialAppearance
 {
     public string? SurfaceType { get; set; }
     public Vector3? AlbedoColor { get; set; }

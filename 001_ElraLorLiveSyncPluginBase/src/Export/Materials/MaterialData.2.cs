@@ -8,7 +8,7 @@ namespace ElraLor.LiveSync.PluginBase.Export.Materials;
 /// Everything that falls in the category of "custom properties" will go into a special method for 
 /// delegating parameters to the Lumion Style Editor.
 /// </summary>
-public class MaterialData
+public partial class MaterialData
 {
     /// <summary>
     /// Not required and not initialised, so it may be null after construction despite its

@@ -4,14 +4,6 @@
  */
 namespace ElraLor.LiveSync.PluginBase.Export.Materials;
 
-public class MaterialData
+public partial class MaterialData
 {
-    public string? Name { get; set; }
-    public string? FullName { get; set; }
-    public string? Description { get; set; }
-
-    public List<string> Keywords { get; set; } = [];
-    public void AddKeyword(string keyword) => Keywords.Add(keyword);
-
-    public required MaterialAppearance Appearance { get; init; }
 }

@@ -3,7 +3,7 @@ namespace ElraLor.LiveSync.PluginBase.Export.Materials;
 /// <summary>
 /// A complete texture object, in the OLD format that is still used by the plugin.
 /// </summary>
-public class NormalTextureData : TextureData
+public partial class NormalTextureData : TextureData
 {
     /// <summary>
     /// Controls the intensity, how much the normals revert.

@@ -3,7 +3,7 @@ namespace ElraLor.LiveSync.PluginBase.Export.Materials;
 /// <summary>
 /// A complete texture object, in the OLD format that is still used by the plugin.
 /// </summary>
-public class TextureData
+public partial class TextureData
 {
     /// <summary>
     /// Path to the image file (actual image data will be resolved from file).

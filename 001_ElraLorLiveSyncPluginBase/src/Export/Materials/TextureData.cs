@@ -4,10 +4,6 @@
  */
 namespace ElraLor.LiveSync.PluginBase.Export.Materials;
 
-public class TextureData
+public partial class TextureData
 {
-    public required string Path { get; init; }
-    public double Brightness { get; init; } = 1.0;
-    public required TextureTransformation Transformation { get; init; }
-    public bool Invert { get; init; }
 }

@@ -5,7 +5,7 @@ namespace ElraLor.LiveSync.PluginBase.Export.Materials;
 /// <summary>
 /// A complete texture object, in the new format.
 /// </summary>
-public record TextureDeclaration
+public partial record TextureDeclaration
 {
     /// <summary>
     /// Backing fields keep the record's generated value equality over image and transformation

@@ -5,7 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace ElraLor.LiveSync.PluginBase.Export.Materials;
 
-public record TextureDeclaration
+public partial record TextureDeclaration
 {
 	/// <summary>
 	/// Marks both required members as set, so with-expressions can build copies through this
@@ -17,7 +17,4 @@ public record TextureDeclaration
 		Image           = original.Image;
 		Transformation  = original.Transformation;
 	}
-
-	public required TextureImageDeclaration Image { get; init; }
-	public required TextureTransformation Transformation { get; init; }
 }

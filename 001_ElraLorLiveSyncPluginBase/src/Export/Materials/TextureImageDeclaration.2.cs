@@ -5,7 +5,7 @@ namespace ElraLor.LiveSync.PluginBase.Export.Materials;
 /// <summary>
 /// A complete texture object, in the new format.
 /// </summary>
-public record TextureImageDeclaration
+public partial record TextureImageDeclaration
 {
     /// <summary>
     /// Explicit backing fields keep the record comparable by value, so equal declarations can be
@@ -30,7 +30,7 @@ public record TextureImageDeclaration
     /// <summary>
     /// Path to the image file (actual image data will be resolved from file).
     /// </summary>
-    public required string Path { get => path; init => path = value; }
+    public string Path { get => path; init => path = value; }
 
     /// <summary>
     /// List of image processors to adjust the read image before it may be converted to a normal map or height map.

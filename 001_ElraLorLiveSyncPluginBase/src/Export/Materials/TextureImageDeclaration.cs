@@ -9,13 +9,10 @@ using System.Numerics;
 
 namespace ElraLor.LiveSync.PluginBase.Export.Materials;
 
-public record TextureImageDeclaration
+public partial record TextureImageDeclaration
 {
 	public required TextureSource                   Source                  { get; init; }
-	public ArrayWithValueEquality<ImageProcessor>   ProcessBeforeNormalMap  { get; init; } = ArrayWithValueEquality.Create<ImageProcessor>();
 	public ArrayWithValueEquality<ImageProcessor>   ProcessAfterNormalMap   { get; init; } = ArrayWithValueEquality.Create<ImageProcessor>();
-	public bool                                     ConvertToNormalMap      { get; init; }
-	public Vector2?                                 RelativeHeight          { get; init; }
 
 	/// <summary>
 	/// Copies every property, so with-expressions keep the source and both processor lists.

@@ -5,7 +5,7 @@
  * SHA-256 at construction and compare by that hash, so equal contents give equal sources.
  */
 using ElraLor.Abstractions.Files;
-using ElraLor.LiveSyncNET;
+using LiveSyncNET;
 using System.Diagnostics.CodeAnalysis;
 using System.Security.Cryptography;
 

@@ -1,1 +1,0 @@
-namespace LiveSyncNET { public class Placeholder {} }
