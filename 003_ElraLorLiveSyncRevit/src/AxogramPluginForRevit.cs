@@ -176,6 +176,7 @@ namespace ElraLor.LiveSync.Revit
     private void ConfigureServices(IServiceCollection collection)
     {
       ConfigureLoggingRelease(collection);
+      ConfigureLoggingDebug(collection);
 
       collection.AddSingleton<ExceptionLogger>();
       collection.AddSingleton<EnvironmentLogger>();

@@ -52,6 +52,7 @@ public class AxogramUi : RevitLiveUi
         buttonStartAxogram = AddButtonAxogramStart(ribbonPanel); // start/pause/resume
         buttonStopAxogram = AddButtonAxogramStop(ribbonPanel);
         buttonCameraSync = AddButtonCameraSync(ribbonPanel);
+        AddDebugPanel(revitApp);
 
         // Runs before any Update call, so the first look comes from DynamicRevitUiState.Default.
         UpdateDynamicButtons();

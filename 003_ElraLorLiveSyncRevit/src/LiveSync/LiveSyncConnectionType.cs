@@ -1,0 +1,9 @@
+namespace ElraLor.LiveSync.Revit.LiveSync;
+
+/// <summary>
+/// Kind of viewer a session syncs with.
+/// </summary>
+public enum LiveSyncConnectionType
+{
+    Axogram
+}
