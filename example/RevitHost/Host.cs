@@ -115,7 +115,7 @@ public sealed class Host : IDisposable
         {
             TaskDialog.Answers.Enqueue(Enum.Parse<TaskDialogResult>(action["answer:".Length..], true));
         }
-        else if (!ModelActions.TryRun(action, UiApplication))
+        else if (!ModelActions.TryRun(action, UiApplication, Output))
         {
             throw new ArgumentException($"Unknown action '{action}'");
         }
