@@ -8,7 +8,7 @@ namespace ElraLor.LiveSync.Revit;
 /// Base of the add-in's ribbon UI: button icons follow the Revit theme, tooltips, separators, and driver
 /// issues shown to the user.
 /// </summary>
-public abstract class RevitLiveUi : IRevitLiveUi, IDriverIssueDisplayHandler
+public abstract class RevitLiveUi : IRevitLiveUi
 {
     public enum IconType
     {

@@ -1,7 +1,5 @@
 using System.Runtime.CompilerServices;
 using Autodesk.Revit.UI;
-using ElraLor.LiveSync.PluginBase.Logging;
-using Microsoft.Extensions.DependencyInjection;
 using RevitHost;
 using Xunit;
 
@@ -17,7 +15,7 @@ public class LiveSyncTests
     private static (Host, StringWriter) Started(string model, params string[] actions)
     {
         var output = new StringWriter();
-        var host = new Host(output, s => s.AddSingleton(new LogFileConfiguration { Path = "AxogramPlugin", FilePrefix = "Test" + Guid.NewGuid().ToString("N") }));
+        var host = StartupTests.NewHost(output);
         host.Start(Model(model));
         foreach (var action in actions) host.Act(action);
         output.GetStringBuilder().Clear();

@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using Autodesk.Revit.UI;
 using ElraLor.Abstractions.Processes;
 using ElraLor.LiveSync.PluginBase.Logging;
@@ -13,10 +12,7 @@ namespace ElraLor.LiveSync.Tests;
 [Collection("RevitHost")]
 public class StartupTests
 {
-    private static string Model(string name, [CallerFilePath] string source = "") =>
-        Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source)!, "..", "..", "example", "models", name));
-
-    private static Host NewHost(StringWriter output, Action<IServiceCollection>? configure = null) =>
+    internal static Host NewHost(StringWriter output, Action<IServiceCollection>? configure = null) =>
         new(output, services =>
         {
             services.AddSingleton(new LogFileConfiguration { Path = "AxogramPlugin", FilePrefix = "Test" + Guid.NewGuid().ToString("N") });
@@ -32,7 +28,7 @@ public class StartupTests
         var output = new StringWriter();
         using var host = NewHost(output);
 
-        host.Start(Model(ModelFile));
+        host.Start(LiveSyncTests.Model(ModelFile));
 
         Assert.Equal(Result.Succeeded, host.StartupResult);
         Assert.NotNull(Autodesk.Windows.ComponentManager.Ribbon.FindTab("Axogram"));
@@ -54,7 +50,7 @@ public class StartupTests
     {
         var urls = new UrlRecorder();
         using var host = NewHost(new StringWriter(), s => s.AddSingleton<IProcessProvider>(urls));
-        host.Start(Model(ModelFile));
+        host.Start(LiveSyncTests.Model(ModelFile));
 
         host.Act("answer:CommandLink2");
         host.Act("About");
@@ -72,7 +68,7 @@ public class StartupTests
     public void CommandsNeedingADocumentAreCancelledWithoutOne()
     {
         using var host = NewHost(new StringWriter());
-        host.Start(Model(ModelFile));
+        host.Start(LiveSyncTests.Model(ModelFile));
         host.UiApplication.ActiveUIDocument = null;
 
         Assert.Equal(Result.Cancelled, host.Press("Start"));
@@ -84,7 +80,7 @@ public class StartupTests
     public void UpdateWithATransientStateThrows()
     {
         using var host = NewHost(new StringWriter());
-        host.Start(Model(ModelFile));
+        host.Start(LiveSyncTests.Model(ModelFile));
         var ui = host.Plugin.ServiceProvider.GetRequiredService<IRevitLiveUi>();
 
         Assert.Throws<InvalidOperationException>(() => ui.Update(new DynamicRevitUiState { State = Revit.LiveSync.LiveSyncState.Prepare }));

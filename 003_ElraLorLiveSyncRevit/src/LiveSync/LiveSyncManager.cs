@@ -247,7 +247,6 @@ public class LiveSyncManager
             }
             if (session.Connector!.IsCloseRequested())
             {
-                session.State = LiveSyncState.Disconnected;
                 _logger.LogInformation("Viewer closed {Title}", session.Document.Title);
                 Close(session);
                 disconnected = true;
