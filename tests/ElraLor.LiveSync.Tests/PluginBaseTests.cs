@@ -1,4 +1,5 @@
 using System.Collections.Immutable;
+using System.Diagnostics.Tracing;
 using System.Numerics;
 using ElraLor.Abstractions.Files;
 using ElraLor.Abstractions.Processes;
@@ -6,9 +7,11 @@ using ElraLor.Abstractions.Registry;
 using ElraLor.LiveSync.PluginBase;
 using ElraLor.LiveSync.PluginBase.Export;
 using ElraLor.LiveSync.PluginBase.Export.Materials;
+using ElraLor.LiveSync.PluginBase.Logging;
 using ElraLor.LiveSync.PluginBase.LiveSync;
 using ElraLor.LiveSync.PluginBase.Model;
 using LiveSyncNET;
+using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
@@ -120,6 +123,48 @@ public class PluginBaseTests
         Assert.EndsWith(Path.Combine("Axogram", "Axogram.exe"), exception.Path);
         Assert.IsType<InvalidOperationException>(exception.InnerException);
         Assert.Equal("Failed to launch Axogram Viewer. Please contact the support team.", exception.UserMessage);
+    }
+
+    [Fact]
+    public void EventLogger_Started_LogsWarningsOfEventSources()
+    {
+        using var source = new WarningSource();
+        var logger = new CollectingLogger();
+        using var eventLogger = new EventLogger(logger);
+
+        eventLogger.StartLogging();
+        source.Warn("disk almost full");
+
+        lock (logger.Messages) Assert.Contains("ElraLor-Tests-Warnings/Warn: disk almost full", logger.Messages);
+    }
+
+    [EventSource(Name = "ElraLor-Tests-Warnings")]
+    private sealed class WarningSource : EventSource
+    {
+        private readonly List<EventSource> _created = new();
+
+        [Event(1, Level = EventLevel.Warning)]
+        public void Warn(string message) => WriteEvent(1, message);
+
+        /// <summary>Like the runtime's sources, this one creates a further source when a listener enables it.</summary>
+        protected override void OnEventCommand(EventCommandEventArgs command) => _created.Add(new EventSource($"ElraLor-Tests-Created-{_created.Count}"));
+
+        protected override void Dispose(bool disposing)
+        {
+            _created.ForEach(source => source.Dispose());
+            base.Dispose(disposing);
+        }
+    }
+
+    private sealed class CollectingLogger : ILogger<EventLogger>
+    {
+        public List<string> Messages { get; } = new();
+        public IDisposable? BeginScope<TState>(TState state) where TState : notnull => null;
+        public bool IsEnabled(LogLevel logLevel) => true;
+        public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception? exception, Func<TState, Exception?, string> formatter)
+        {
+            lock (Messages) Messages.Add(formatter(state, exception));
+        }
     }
 
     private sealed class SilentLogger : ILiveSyncLogger

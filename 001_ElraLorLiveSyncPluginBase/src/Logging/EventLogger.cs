@@ -19,11 +19,14 @@ public class EventLogger : EventListener
 
     public void StartLogging()
     {
+        List<EventSource> sources;
         lock (_sources)
         {
             _started = true;
-            _sources.ForEach(Enable);
+            sources = _sources.ToList();
         }
+        // Enabling outside the lock: the runtime holds its own lock while it calls OnEventSourceCreated.
+        sources.ForEach(Enable);
     }
 
     /// <summary>
