@@ -181,25 +181,24 @@ public class AxogramUi : RevitLiveUi
 
     private void UpdateDynamicButtons()
     {
-        // The camera button is updated before the switch, so its state is already applied if
-        // Prepare or Disconnected throws.
+        // The camera button is updated before the switch, whose Play and Pause states override
+        // its enable.
         UpdateCameraButton();
 
         switch (state.State)
         {
-            // Prepare and Disconnected throw, and any caller of Update or a theme change with
-            // these states receives the exception.
+            // A session being prepared already shows the Play buttons, as the camera button does.
             case LiveSync.LiveSyncState.Prepare:
-            case LiveSync.LiveSyncState.Disconnected:
-                throw new InvalidOperationException($"Invalid state: {state.State}");
             case LiveSync.LiveSyncState.Play:
                 SetButtonStatePlayAxogram();
                 break;
             case LiveSync.LiveSyncState.Pause:
                 SetButtonStatePauseAxogram();
                 break;
-            // None and any unlisted state reset the ribbon to idle.
+            // None, Disconnected (the session is ended) and any unlisted state reset the ribbon
+            // to idle.
             case LiveSync.LiveSyncState.None:
+            case LiveSync.LiveSyncState.Disconnected:
             default:
                 SetButtonStateStop();
                 break;

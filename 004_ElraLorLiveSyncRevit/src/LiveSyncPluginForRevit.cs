@@ -168,8 +168,9 @@ namespace ElraLor.LiveSync.Revit
 		private void ConfigureServices(Microsoft.Extensions.DependencyInjection.IServiceCollection collection)
 		{
 			// Calls to a [Conditional] method are dropped unless the symbol is defined, so release
-			// logging exists only in builds with RELEASE defined.
+			// logging exists only in builds with RELEASE defined, and debug logging only with DEBUG.
 			ConfigureLoggingRelease(collection);
+			ConfigureLoggingDebug(collection);
 			collection.AddSingleton<ExceptionLogger>();
 
             collection.AddTransient<ILiveSyncLogger, NativeLiveSyncLogger>();

@@ -91,6 +91,13 @@ public sealed class MeshAsset
             var min = points.Aggregate(Vector3.Min);
             var max = points.Aggregate(Vector3.Max);
             text += $", bounds {Text.V(min)}-{Text.V(max)}";
+            // A renderer takes counter-clockwise triangles as front faces; these face away from their normals.
+            if (_indices.Data is int[] i && _vertices.GetValueOrDefault(VertexSemantic.Normal)?.Data is Vector3[] n)
+            {
+                var inward = Enumerable.Range(0, i.Length / 3).Select(t => 3 * t).Count(c =>
+                    Vector3.Dot(Vector3.Cross(points[i[c + 1]] - points[i[c]], points[i[c + 2]] - points[i[c]]), n[i[c]]) < 0);
+                text += inward > 0 ? $", {inward} wound against their normals" : "";
+            }
         }
         return text;
     }

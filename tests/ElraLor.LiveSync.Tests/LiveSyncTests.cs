@@ -118,6 +118,6 @@ public class LiveSyncTests
         host.Dispose();
     }
 
-    private static PushButton Button(Host host, string name) =>
+    internal static PushButton Button(Host host, string name) =>
         host.UiControlledApplication.GetRibbonPanels("Axogram").SelectMany(p => p.GetItems()).OfType<PushButton>().Single(b => b.Name == name);
 }

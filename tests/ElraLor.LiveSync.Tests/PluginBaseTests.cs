@@ -57,17 +57,28 @@ public class PluginBaseTests
         Assert.NotEqual(Image(), Image() with { ProcessBeforeNormalMap = ArrayWithValueEquality.Create<ImageProcessor>() });
     }
 
-    [Fact]
-    public async Task Connector_SendsChangesOnly_DropsMissingAlbedoMap_AndClosesDocument()
+    private static LiveSyncDocumentConnector Connector(ILiveSyncProducer producer)
     {
         var actApp = new NativeActApp();
         actApp.RegisterApp(ActAppType.ElraLorRevitAxogramAPI, ActAppVariant.Addon, ActAppRole.Source, new Version(1, 0));
-        using var viewer = StandInViewer.Start();
-        using var producer = LiveSyncProducer.Create(new Producer("Test"), new SilentLogger());
-        var connector = new LiveSyncDocumentConnector(NullLogger<LiveSyncDocumentConnector>.Instance, new NativeFileProvider(), actApp)
+        return new LiveSyncDocumentConnector(NullLogger<LiveSyncDocumentConnector>.Instance, new NativeFileProvider(), actApp)
         {
             Document = DocumentCreator.CreateDocument(producer, "Plugin base test")
         };
+    }
+
+    private static MeshGeometry Triangle(bool doubleSided = false) => new()
+    {
+        Points = [Vector3.Zero, Vector3.UnitX, Vector3.UnitY], Normals = [Vector3.UnitZ, Vector3.UnitZ, Vector3.UnitZ],
+        UVs = [Vector2.Zero, Vector2.UnitX, Vector2.UnitY], Indices = [0, 1, 2], IsDoubleSided = doubleSided
+    };
+
+    [Fact]
+    public async Task Connector_SendsChangesOnly_DropsMissingAlbedoMap_AndClosesDocument()
+    {
+        using var viewer = StandInViewer.Start();
+        using var producer = LiveSyncProducer.Create(new Producer("Test"), new SilentLogger());
+        var connector = Connector(producer);
         var materialId = new SceneMaterialId("m");
         var materials = ImmutableDictionary<SceneMaterialId, MaterialData>.Empty.Add(materialId, new MaterialData
         {
@@ -81,7 +92,7 @@ public class PluginBaseTests
                 }
             }
         });
-        var geometry = new MeshGeometry { Points = [Vector3.Zero, Vector3.UnitX, Vector3.UnitY], Normals = [Vector3.UnitZ, Vector3.UnitZ, Vector3.UnitZ], UVs = [Vector2.Zero, Vector2.UnitX, Vector2.UnitY], Indices = [0, 1, 2] };
+        var geometry = Triangle();
         SceneNode Scene(params float[] wallOffsets)
         {
             var root = new SceneNode { Id = new SceneNodeId("root"), Transform = Matrix4x4.Identity };
@@ -112,6 +123,54 @@ public class PluginBaseTests
     }
 
     [Fact]
+    public async Task Connector_MergesPlainMirroredAndDoubleSidedMeshesWoundWithTheirNormals_AndEdgesOnlyForNewMaterials()
+    {
+        using var viewer = StandInViewer.Start();
+        using var producer = LiveSyncProducer.Create(new Producer("Test"), new SilentLogger());
+        using var connector = Connector(producer);
+        var sun = new ExplicitSunPosition { Azimuth = 0, Altitude = Math.PI / 2 };
+        var materials = ImmutableDictionary<SceneMaterialId, MaterialData>.Empty;
+        SceneNode Scene(params (string material, Matrix4x4 transform, bool doubleSided)[] walls)
+        {
+            var root = new SceneNode { Id = new SceneNodeId("root"), Transform = Matrix4x4.Identity };
+            foreach (var (material, transform, doubleSided) in walls)
+            {
+                materials = materials.SetItem(new SceneMaterialId(material), new MaterialData { Name = material, FullName = material, Appearance = new MaterialAppearance() });
+                var wall = new SceneNode { Id = new SceneNodeId(root.Children.Count), Transform = transform };
+                wall.Content.Add(new MeshInstance { Geometry = Triangle(doubleSided), MaterialId = new SceneMaterialId(material) });
+                root.Children.Add(wall.Id, wall);
+            }
+            return root;
+        }
+        var mirrored = Matrix4x4.CreateScale(-1, 1, 1);
+
+        await connector.PushAsync(Scene(("Plaster", Matrix4x4.Identity, false), ("Plaster", mirrored, false), ("Plaster", Matrix4x4.CreateTranslation(0, 0, 1), true)), materials, sun);
+        Assert.Contains("mesh 3 (Plaster): 12 vertices, 4 triangles", viewer.Describe());
+        Assert.DoesNotContain("wound against their normals", viewer.Describe());
+
+        connector.ExportEdges = true;
+        await connector.PushAsync(Scene(("Plaster", mirrored, false), ("Glass", Matrix4x4.Identity, false)), materials, sun);
+        var sent = viewer.Describe();
+        Assert.Contains("mesh 3 (Plaster): 3 vertices, 1 triangles", sent);
+        Assert.Contains("(Edge material for Glass): 3 vertices, 3 lines", sent);
+        Assert.DoesNotContain("Edge material for Plaster", sent);
+    }
+
+    [Fact]
+    public void ReadAllBytes_OfAFileThatGrewAfterItsLengthWasRead_ReturnsAllOfIt()
+    {
+        var path = Path.GetTempFileName();
+        File.WriteAllBytes(path, [1, 2, 3]);
+        var file = new NativeFileProvider().GetFileInfo(path);
+        Assert.Equal(3, file.Length);
+
+        File.WriteAllBytes(path, [1, 2, 3, 4, 5]);
+
+        Assert.Equal([1, 2, 3, 4, 5], file.ReadAllBytes());
+        File.Delete(path);
+    }
+
+    [Fact]
     public void LaunchViewer_WhenTheProcessCannotStart_ThrowsStartExceptionForTheUser()
     {
         var manager = new AxogramManager(NullLogger<AxogramManager>.Instance, new AllFilesExist(), new FailingProcesses(),
@@ -135,7 +194,21 @@ public class PluginBaseTests
         eventLogger.StartLogging();
         source.Warn("disk almost full");
 
-        lock (logger.Messages) Assert.Contains("ElraLor-Tests-Warnings/Warn: disk almost full", logger.Messages);
+        lock (logger.Messages) Assert.Contains("Warning: ElraLor-Tests-Warnings/Warn: disk almost full", logger.Messages);
+    }
+
+    [Fact]
+    public void EngineMessages_AreLoggedAtTheirOwnLevel()
+    {
+        var logger = new CollectingLogger();
+        new LiveSyncLoggingSource(logger).StartLogging();
+
+        foreach (var level in new[] { LoggerLevel.ERROR, LoggerLevel.WARNING, LoggerLevel.DEBUG, LoggerLevel.ASSERT })
+        {
+            Logger.ConsoleHandler!(level.ToString(), level);
+        }
+
+        lock (logger.Messages) Assert.Subset(new HashSet<string> { "Error: ERROR", "Warning: WARNING", "Debug: DEBUG", "Critical: ASSERT" }, logger.Messages.ToHashSet());
     }
 
     [EventSource(Name = "ElraLor-Tests-Warnings")]
@@ -156,14 +229,17 @@ public class PluginBaseTests
         }
     }
 
-    private sealed class CollectingLogger : ILogger<EventLogger>
+    private sealed class CollectingLogger : ILogger<EventLogger>, ILoggerFactory
     {
+        public ILogger CreateLogger(string categoryName) => this;
+        public void AddProvider(ILoggerProvider provider) { }
+        public void Dispose() { }
         public List<string> Messages { get; } = new();
         public IDisposable? BeginScope<TState>(TState state) where TState : notnull => null;
         public bool IsEnabled(LogLevel logLevel) => true;
         public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception? exception, Func<TState, Exception?, string> formatter)
         {
-            lock (Messages) Messages.Add(formatter(state, exception));
+            lock (Messages) Messages.Add($"{logLevel}: {formatter(state, exception)}");
         }
     }
 

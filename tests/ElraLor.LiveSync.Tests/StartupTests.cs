@@ -77,13 +77,18 @@ public class StartupTests
     }
 
     [Fact]
-    public void UpdateWithATransientStateThrows()
+    public void UpdateWhilePreparingShowsThePlayButtons_AndWhenDisconnectedTheIdleOnes()
     {
         using var host = NewHost(new StringWriter());
         host.Start(LiveSyncTests.Model(ModelFile));
         var ui = host.Plugin.ServiceProvider.GetRequiredService<IRevitLiveUi>();
 
-        Assert.Throws<InvalidOperationException>(() => ui.Update(new DynamicRevitUiState { State = Revit.LiveSync.LiveSyncState.Prepare }));
+        ui.Update(new DynamicRevitUiState { State = Revit.LiveSync.LiveSyncState.Prepare });
+        Assert.Equal("Pause", LiveSyncTests.Button(host, "Start").ItemText);
+        Assert.True(LiveSyncTests.Button(host, "StopAxogram").Enabled);
+        ui.Update(new DynamicRevitUiState { State = Revit.LiveSync.LiveSyncState.Disconnected });
+        Assert.Equal("Play Axogram", LiveSyncTests.Button(host, "Start").ItemText);
+        Assert.False(LiveSyncTests.Button(host, "StopAxogram").Enabled);
         host.Shutdown();
     }
 

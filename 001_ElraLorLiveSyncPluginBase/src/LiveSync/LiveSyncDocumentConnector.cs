@@ -418,7 +418,7 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
         return new MaterialUsage
         {
             FaceMesh = face,
-            EdgeMesh = edge!,
+            EdgeMesh = edge,
             Geometry = new List<(MeshGeometry, Matrix4x4)>(),
         };
     }
@@ -603,12 +603,13 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
         var triMesh = LiveSyncWriter.WriteTriangleMesh(actMesh);
         UploadMesh(usage.FaceMesh, triMesh);
 
-        if (ExportEdges)
+        // Materials first uploaded while ExportEdges was off have no edge material, so no edges.
+        if (ExportEdges && usage.EdgeMesh is PaintedMesh edgeUsage)
         {
             (var edges, var edgesCount) = GetEdges(actMesh.Indices);
 
             var edgeMesh = LiveSyncWriter.WriteEdgeMesh(actMesh, edges, edgesCount);
-            UploadMesh(usage.EdgeMesh, edgeMesh);
+            UploadMesh(edgeUsage, edgeMesh);
         }
     }
 
@@ -726,10 +727,11 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
         foreach (var mesh in meshes)
         {
             var transform = mesh.transform;
-            // A positive determinant reverses the index order here and a negative one keeps it.
+            // A negative determinant (a mirroring transform) reverses the index order here and a
+            // positive one keeps it, so the winding still agrees with the transformed normals.
             // Double-sided copies below use the opposite order, so the two sides always face away
             // from each other.
-            var transformSwapsOrientation = transform.GetDeterminant() > 0;
+            var transformSwapsOrientation = transform.GetDeterminant() < 0;
 
             var geometry = mesh.instance.Geometry;
 
@@ -846,7 +848,7 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
     {
         // these values are recreated when the material changes
         public required PaintedMesh FaceMesh { get; set; }
-        public required PaintedMesh EdgeMesh { get; set; }
+        public required PaintedMesh? EdgeMesh { get; set; }
 
         // these values are preserved when the material changes
         public required List<(MeshGeometry mesh, Matrix4x4 transform)> Geometry { get; init; }

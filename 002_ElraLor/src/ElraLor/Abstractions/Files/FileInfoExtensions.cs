@@ -5,12 +5,12 @@ namespace ElraLor.Abstractions.Files;
 public static class FileInfoExtensions
 {
 	/// <summary>
-	/// Buffers the whole file in memory; the stream is sized from Length, but CopyTo still grows it
-	/// if the file has become larger.
+	/// Buffers the whole file in memory; the stream's capacity is taken from Length, but CopyTo still
+	/// grows it if the file has become larger.
 	/// </summary>
 	public static byte[] ReadAllBytes(this IFileInfo file)
 	{
-		using var memoryStream = new MemoryStream(new byte[file.Length]);
+		using var memoryStream = new MemoryStream((int)file.Length);
 		using var stream = file.CreateReadStream();
 		stream.CopyTo(memoryStream);
 		return memoryStream.ToArray();

@@ -163,6 +163,7 @@ namespace ElraLor.LiveSync.Revit
         private void ConfigureServices(IServiceCollection collection)
         {
             ConfigureLoggingRelease(collection);
+            ConfigureLoggingDebug(collection);
             collection.AddSingleton<ExceptionLogger>();
             collection.AddTransient<LiveSyncLoggingSource>();
             collection.AddTransient<ILiveSyncLogger, NativeLiveSyncLogger>();
