@@ -89,17 +89,17 @@ namespace ElraLor.LiveSync.PluginBase.LiveSync
                 //   Axogram may have stored its path in registry. Let's try it first.
                 using (var axogramKey = _registryProvider.CurrentUser.OpenSubKey(@"Software\Act-3D\Axogram"))
                 {
-                    // A missing key or a non-string value both leave axogramDir null, which falls
+                    // A missing key or a non-string value both leave axogramPath null, which falls
                     // through to the folder search.
-                    var axogramDir = axogramKey?.GetValue("path") as string;
-                    if (axogramDir != null)
+                    var axogramPath = axogramKey?.GetValue("path") as string;
+                    if (axogramPath != null)
                     {
-                        var fileInfo = _fileProvider.GetFileInfo(axogramDir);
+                        var fileInfo = _fileProvider.GetFileInfo(axogramPath);
                         if (fileInfo.Exists)
                         {
                             // If the stored path exists but the launch fails, the folder search
                             // below still runs.
-                            if (LaunchAxogram(axogramDir, port, producerId))
+                            if (LaunchAxogram(axogramPath, port, producerId))
                             {
                                 _logger.LogInformation("Axogram was launched using path stored in registry");
 
@@ -120,12 +120,12 @@ namespace ElraLor.LiveSync.PluginBase.LiveSync
                 for (var directory = System.IO.Path.GetDirectoryName(location); directory != null;
                     directory = System.IO.Path.GetDirectoryName(directory))
                 {
-                    string livePath;
-                    if (TestAxogramPath(directory, out livePath))
+                    string candidatePath;
+                    if (TestAxogramPath(directory, out candidatePath))
                     {
                         // A failed launch keeps walking upward, so a higher folder with its own
                         // Axogram install may still be tried.
-                        if (LaunchAxogram(livePath, port, producerId))
+                        if (LaunchAxogram(candidatePath, port, producerId))
                         {
                             return true;
                         }
@@ -145,12 +145,12 @@ namespace ElraLor.LiveSync.PluginBase.LiveSync
             return false;
         }
 
-        private bool TestAxogramPath(string directory, out string livePath)
+        private bool TestAxogramPath(string directory, out string candidatePath)
         {
             // For directory C:\Tools this gives C:\Tools\Axogram\Axogram.exe.
-            livePath = System.IO.Path.Combine(directory, "Axogram", "Axogram.exe");
+            candidatePath = System.IO.Path.Combine(directory, "Axogram", "Axogram.exe");
 
-            var fileInfo = _fileProvider.GetFileInfo(livePath);
+            var fileInfo = _fileProvider.GetFileInfo(candidatePath);
             return fileInfo.Exists;
         }
 

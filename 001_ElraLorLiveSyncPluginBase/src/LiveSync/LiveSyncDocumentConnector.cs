@@ -145,7 +145,7 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
             var materialGroups = GetMaterialGroups(materials);
             var changedMaterials = UpdateMaterials(materials, materialGroups);
 
-            var changedMaterialIds = new HashSet<SceneMaterialId>();
+            var nonEmptyMaterialIds = new HashSet<SceneMaterialId>();
             // Meshes are grouped by the reference material of their harmonized group, so materials
             // sharing a group are uploaded as a single mesh.
             var groups = meshes.GroupBy(x => materialGroups[x.instance.MaterialId].ReferenceMaterial);
@@ -153,11 +153,11 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
             {
                 // Records every material that still has geometry. Materials missing from this set
                 // get their meshes deleted afterwards.
-                changedMaterialIds.Add(group.Key);
+                nonEmptyMaterialIds.Add(group.Key);
                 UpdateMaterialMesh(group.Key, changedMaterials, group.ToArray());
             }
 
-            UpdateEmptyMaterials(changedMaterialIds);
+            UpdateEmptyMaterials(nonEmptyMaterialIds);
             UpdateLights(lights);
         }
 
@@ -494,8 +494,7 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
         {
             if (usedTextures.TryGetValue(request, out entry))
             {
-                var usedTexture = entry;
-                usedTexture.RefCount--;
+                entry.RefCount--;
 
                 // At zero the entry is removed under the lock, but the document element is deleted
                 // by the caller outside the lock.
@@ -772,7 +771,7 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
         };
     }
 
-    private void UpdateLights(List<(ContentDescriptor descriptor, LightData light, Matrix4x4, string persistentId)> lights)
+    private void UpdateLights(List<(ContentDescriptor descriptor, LightData light, Matrix4x4 transform, string persistentId)> lights)
     {
         // A light is identified by its scene path plus its index in the node's content list.
         // Reordering content therefore deletes the old light element and creates a new one.
@@ -783,10 +782,10 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
         {
             if (!availableLights.Contains(kv.Key))
             {
-                var lwriter = kv.Value.Item3;
-                Document.DeleteElement(lwriter.ElementId);
+                var lightWriter = kv.Value.Item3;
+                Document.DeleteElement(lightWriter.ElementId);
 
-                lwriter.Dispose();
+                lightWriter.Dispose();
                 usedLights.Remove(kv.Key);
             }
         }
@@ -794,23 +793,23 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
         foreach (var light in lights)
         {
             LightWriter writer;
-            if (usedLights.TryGetValue(light.descriptor, out var wTuple))
+            if (usedLights.TryGetValue(light.descriptor, out var sent))
             {
                 // Skips the light when both its transform and its data are equal to those last
                 // sent.
-                if (light.Item3 == wTuple.Item2 && light.light == wTuple.Item1)
+                if (light.transform == sent.Item2 && light.light == sent.Item1)
                 {
                     continue;
                 }
 
-                writer = wTuple.Item3;
+                writer = sent.Item3;
             }
             else
             {
                 writer = Document.CreateLightElement();
             }
 
-            var asset = LiveSyncWriter.WriteLight(light.light, light.Item3, light.persistentId);
+            var asset = LiveSyncWriter.WriteLight(light.light, light.transform, light.persistentId);
             writer.SetLight(asset);
 
             if (light.light.Name is not null and not "")
@@ -818,7 +817,7 @@ public class LiveSyncDocumentConnector : ILiveSyncTarget, IDisposable
                 writer.SetName(light.light.Name);
             }
 
-            usedLights[light.descriptor] = (light.light, light.Item3, writer);
+            usedLights[light.descriptor] = (light.light, light.transform, writer);
         }
     }
 

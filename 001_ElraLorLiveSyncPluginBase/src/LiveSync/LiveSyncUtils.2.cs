@@ -22,11 +22,11 @@ namespace ElraLor.LiveSync.PluginBase.LiveSync
             Span<ulong> hash = stackalloc ulong[1];
             // The key is the string's UTF-16 code units reinterpreted as bytes, not UTF-8, so
             // equal text in another encoding hashes differently.
-            var keyUtf8 = MemoryMarshal.AsBytes(str.AsSpan());
+            var keyBytes = MemoryMarshal.AsBytes(str.AsSpan());
             // The 8-byte span tells HashData how many output bytes to fill, so the result fits
             // exactly one ulong.
             var hashBytes = MemoryMarshal.AsBytes(hash);
-            PInvoke.HashData(keyUtf8, hashBytes).ThrowOnFailure();
+            PInvoke.HashData(keyBytes, hashBytes).ThrowOnFailure();
             return hash[0];
         }
     }
@@ -38,9 +38,9 @@ namespace ElraLor.LiveSync.PluginBase.LiveSync
         /// </summary>
         internal static unsafe Vector2 GetDimensions(TextureAsset tex)
         {
-            var argbData = 0ul;
+            var byteCount = 0ul;
             uint width = 0, height = 0;
-            tex.GetArgbPtr(ref argbData, ref width, ref height);
+            tex.GetArgbPtr(ref byteCount, ref width, ref height);
             return new Vector2(width, height);
         }
     }

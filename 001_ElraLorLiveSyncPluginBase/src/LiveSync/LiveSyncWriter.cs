@@ -60,19 +60,19 @@ namespace ElraLor.LiveSync.PluginBase.LiveSync
           element.InnerAngleDeg = 170;
           element.OuterAngleDeg = 170;
           break;
-        case LightDistribution.IesProfile light2:
+        case LightDistribution.IesProfile ies:
           element.Distribution = LightAsset.DistributionSpot;
           element.InnerAngleDeg = 30;
           element.OuterAngleDeg = 45;
-          element.IesData = light2.IesData;
+          element.IesData = ies.IesData;
           break;
         case LightDistribution.Sphere:
           element.Distribution = LightAsset.DistributionSphere;
           break;
-        case LightDistribution.Spot light3:
+        case LightDistribution.Spot spot:
           element.Distribution = LightAsset.DistributionSpot;
-          element.InnerAngleDeg = (float)(light3.InnerAngle / Math.PI * 180);
-          element.OuterAngleDeg = (float)(light3.OuterAngle / Math.PI * 180);
+          element.InnerAngleDeg = (float)(spot.InnerAngle / Math.PI * 180);
+          element.OuterAngleDeg = (float)(spot.OuterAngle / Math.PI * 180);
           break;
         default:
           throw new ArgumentOutOfRangeException();
@@ -118,47 +118,47 @@ namespace ElraLor.LiveSync.PluginBase.LiveSync
     /// </summary>
     public static CameraAsset WriteCamera(Camera camera)
     {
-      var Element = CameraAsset.Create();
-      Element.Position = camera.Position;
-      Element.Direction = camera.Direction;
-      Element.Up = camera.Up;
+      var element = CameraAsset.Create();
+      element.Position = camera.Position;
+      element.Direction = camera.Direction;
+      element.Up = camera.Up;
 
-      if (camera is PerspectiveCamera camera2)
+      if (camera is PerspectiveCamera perspective)
       {
-        Element.Type = camera2.IsTwoPoint ? CameraType.Perspective2 : CameraType.Perspective;
+        element.Type = perspective.IsTwoPoint ? CameraType.Perspective2 : CameraType.Perspective;
         // Missing values fall back to a 45° field of view and zero near and far distances.
-        Element.FovDeg = (float)(camera2.VerticalFieldOfViewDeg ?? 45);
-        Element.NearZ = (float)(camera2.NearClippingDistance ?? 0);
-        Element.FarZ = (float)(camera2.FarClippingDistance ?? 0);
-        if (camera2.ViewportSize is { } viewportSize)
+        element.FovDeg = (float)(perspective.VerticalFieldOfViewDeg ?? 45);
+        element.NearZ = (float)(perspective.NearClippingDistance ?? 0);
+        element.FarZ = (float)(perspective.FarClippingDistance ?? 0);
+        if (perspective.ViewportSize is { } viewportSize)
         {
-          Element.Width = viewportSize.X;
-          Element.Height = viewportSize.Y;
+          element.Width = viewportSize.X;
+          element.Height = viewportSize.Y;
         }
 
-        if (camera2.ImageOffset is { } imageOffset)
-          Element.Center2d = new Vector3(imageOffset, 0);
+        if (perspective.ImageOffset is { } imageOffset)
+          element.Center2d = new Vector3(imageOffset, 0);
 
-        if (camera2.ImageZoom is { } imageZoom)
-          Element.Zoom2d = new Vector3((float)imageZoom, 0, 0);
+        if (perspective.ImageZoom is { } imageZoom)
+          element.Zoom2d = new Vector3((float)imageZoom, 0, 0);
 
-        Element.ComputeLookAt();
+        element.ComputeLookAt();
       }
       else
       {
-        if (camera is OrthogonalCamera camera3)
+        if (camera is OrthogonalCamera orthogonal)
         {
-          Element.Type = CameraType.Orthogonal;
+          element.Type = CameraType.Orthogonal;
           // Without an explicit size the view is 400 by 600, and the clipping range is fixed at 0
           // to 1500.
-          var num2 = camera3.OrthogonalSize ?? new Vector2(400, 600);
-          Element.Width = num2.X;
-          Element.Height = num2.Y;
-          Element.NearZ = 0;
-          Element.FarZ = 1500;
+          var size = orthogonal.OrthogonalSize ?? new Vector2(400, 600);
+          element.Width = size.X;
+          element.Height = size.Y;
+          element.NearZ = 0;
+          element.FarZ = 1500;
         }
       }
-      return Element;
+      return element;
     }
 
     public static EnvironmentAsset WriteSun(SunPosition sun)
@@ -168,35 +168,35 @@ namespace ElraLor.LiveSync.PluginBase.LiveSync
       // only these two set.
       env.SunStrength = 80;
       env.ShadowStrength = 45;
-      if (sun is ExplicitSunPosition sun2)
+      if (sun is ExplicitSunPosition explicitSun)
       {
-        var num = Math.Sin(sun2.Altitude);
-        var num2 = Math.Cos(sun2.Altitude);
-        var num3 = Math.Sin(sun2.Azimuth);
-        var num4 = Math.Cos(sun2.Azimuth);
+        var sinAltitude = Math.Sin(explicitSun.Altitude);
+        var cosAltitude = Math.Cos(explicitSun.Altitude);
+        var sinAzimuth = Math.Sin(explicitSun.Azimuth);
+        var cosAzimuth = Math.Cos(explicitSun.Azimuth);
         // Spherical to Cartesian with Z up: x = sin(azimuth)·cos(altitude), y =
         // cos(azimuth)·cos(altitude), z = sin(altitude). Altitude π/2 gives (0, 0, 1); altitude 0
         // with azimuth 0 gives (0, 1, 0).
-        env.SunDirection = new Vector3((float)(num3 * num2), (float)(num4 * num2), (float)num);
+        env.SunDirection = new Vector3((float)(sinAzimuth * cosAltitude), (float)(cosAzimuth * cosAltitude), (float)sinAltitude);
       }
-      else if (sun is DateTimeSunPosition sun3)
+      else if (sun is DateTimeSunPosition dateTimeSun)
       {
-        if (!string.IsNullOrEmpty(sun3.LocationName))
-          env.Location = sun3.LocationName;
+        if (!string.IsNullOrEmpty(dateTimeSun.LocationName))
+          env.Location = dateTimeSun.LocationName;
 
-        env.Latitude = sun3.Latitude / Math.PI * 180.0;
-        env.Longitude = sun3.Longitude / Math.PI * 180.0;
-        env.NorthAngle = sun3.NorthAngle / Math.PI * 180.0;
+        env.Latitude = dateTimeSun.Latitude / Math.PI * 180.0;
+        env.Longitude = dateTimeSun.Longitude / Math.PI * 180.0;
+        env.NorthAngle = dateTimeSun.NorthAngle / Math.PI * 180.0;
         // Offset.Hours keeps whole hours only, so a +05:30 offset yields 5; the stored time is
         // then UTC plus 5 hours, the time zone is 5, and daylight saving is always off.
-        var num5 = sun3.Time.Offset.Hours;
-        var dateTime = (sun3.Time.UtcDateTime + TimeSpan.FromHours(num5));
+        var offsetHours = dateTimeSun.Time.Offset.Hours;
+        var dateTime = (dateTimeSun.Time.UtcDateTime + TimeSpan.FromHours(offsetHours));
         env.Date = dateTime;
         env.Time = new EnvironmentTimeInfo
         {
           time = dateTime,
           dst = false,
-          timezone = num5
+          timezone = offsetHours
         };
       }
 
@@ -360,10 +360,10 @@ namespace ElraLor.LiveSync.PluginBase.LiveSync
 
       static unsafe Vector2 GetTextureSize(TextureAsset tex)
       {
-        ulong pPixels = 0;
+        ulong byteCount = 0;
         uint sizeX = 0;
         uint sizeY = 0;
-        tex.GetArgbPtr(ref pPixels, ref sizeX, ref sizeY);
+        tex.GetArgbPtr(ref byteCount, ref sizeX, ref sizeY);
         return new Vector2(sizeX, sizeY);
       }
     }

@@ -28,13 +28,13 @@ namespace ElraLor.LiveSync.PluginBase.LiveSync
         public List<IActAppInfo> GetActiveApps(Func<IActAppInfo, bool> predicate)
         {
             return ActApp
-                .GetActiveApps(predicate == null ? null : GetAppInfo)
+                .GetActiveApps(predicate == null ? null : Matches)
                 .Select(Wrap)
                 .ToList();
 
             // Adapts the native by-ref callback by wrapping each info before the caller's
             // predicate sees it.
-            bool GetAppInfo(ref ActAppInfo info)
+            bool Matches(ref ActAppInfo info)
             {
                 return predicate(Wrap(info));
             }

@@ -47,7 +47,7 @@ public static class ConsoleWindow
         // untouched.
         if (PInvoke.GetConsoleMode(consoleOut, out var outMode))
         {
-            PInvoke.SetConsoleMode(consoleOut, outMode | CONSOLE_MODE.ENABLE_ECHO_INPUT);
+            PInvoke.SetConsoleMode(consoleOut, outMode | CONSOLE_MODE.ENABLE_VIRTUAL_TERMINAL_PROCESSING);
         }
     }
 
@@ -60,6 +60,6 @@ public static class ConsoleWindow
             return false;
         }
 
-        return (outMode & CONSOLE_MODE.ENABLE_ECHO_INPUT) != 0;
+        return (outMode & CONSOLE_MODE.ENABLE_VIRTUAL_TERMINAL_PROCESSING) != 0;
     }
 }

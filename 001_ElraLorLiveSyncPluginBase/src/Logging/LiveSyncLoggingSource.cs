@@ -32,7 +32,7 @@ public class LiveSyncLoggingSource
         }
         catch (AggregateException e) when (e.InnerExceptions is [ObjectDisposedException])
         {
-            // LoggerFinder may be already disposed
+            // LoggerFactory may be already disposed
         }
         catch (Exception e)
         {
