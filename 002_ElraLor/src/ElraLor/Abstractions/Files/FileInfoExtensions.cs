@@ -17,14 +17,14 @@ public static class FileInfoExtensions
 	}
 
 	/// <summary>
-	/// Reads the whole file as one string, decoded by a second StreamReader that detects the
-	/// encoding itself; the UTF-8 reader is disposed without being used.
+	/// Reads the whole file as one string: UTF-8 unless a byte order mark names another
+	/// encoding.
 	/// </summary>
 	public static string ReadAllText(this IFileInfo file)
 	{
 		using var stream = file.CreateReadStream();
 		using var reader = new StreamReader(stream, Encoding.UTF8);
-		return new StreamReader(stream).ReadToEnd();
+		return reader.ReadToEnd();
 	}
 
 	/// <summary>

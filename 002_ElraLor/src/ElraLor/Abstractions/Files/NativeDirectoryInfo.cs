@@ -60,12 +60,12 @@ public class NativeDirectoryInfo(DirectoryInfo info) : IFileInfo, IDirectoryCont
     [MemberNotNull(nameof(entries))]
     private void EnsureInitialized()
     {
-        IEnumerable<IFileInfo> en;
+        IEnumerable<IFileInfo> fileInfos;
         // A missing directory or an IO error gives an empty listing instead of an exception, so
         // Exists is the way to tell the two apart.
         try
         {
-            en = info.EnumerateFileSystemInfos()
+            fileInfos = info.EnumerateFileSystemInfos()
                 .Select<FileSystemInfo, IFileInfo>(fileSystemInfo => fileSystemInfo switch
                     {
                         DirectoryInfo directoryInfo => new NativeDirectoryInfo(directoryInfo),
@@ -75,9 +75,9 @@ public class NativeDirectoryInfo(DirectoryInfo info) : IFileInfo, IDirectoryCont
         }
         catch (Exception ex) when (ex is DirectoryNotFoundException or IOException)
         {
-            en = Array.Empty<IFileInfo>();
+            fileInfos = Array.Empty<IFileInfo>();
         }
 
-        entries = en;
+        entries = fileInfos;
     }
 }

@@ -50,13 +50,12 @@ public class NativeProcessProvider : IProcessProvider
         {
             // GetProcessById throws ArgumentException when no process has that id, which happens
             // if the child has already exited.
-            var p = System.Diagnostics.Process.GetProcessById((int)processInfo.dwProcessId);
-            process = Wrap(p);
+            process = Wrap(System.Diagnostics.Process.GetProcessById((int)processInfo.dwProcessId));
         }
         catch (ArgumentException)
         {
             // process is already exited
-            process = new ClosedProcess((int)processInfo.dwProcessId);
+            process = new ExitedProcess((int)processInfo.dwProcessId);
         }
 
         // The process and thread handles are closed on every path after creation, because the
@@ -83,7 +82,7 @@ public class NativeProcessProvider : IProcessProvider
     /// Stands in for a child that exited before it could be looked up, and always reports that it
     /// has exited.
     /// </summary>
-    private class ClosedProcess(int id) : IProcess
+    private class ExitedProcess(int id) : IProcess
     {
         public void Dispose() { }
 
