@@ -98,10 +98,7 @@ namespace ElraLor.LiveSync.Revit
       try
       {
         serviceProvider.GetRequiredService<ExceptionLogger>().StartLoggingExceptions();
-        {
-          EnvironmentLogger environmentLogger = serviceProvider.GetRequiredService<EnvironmentLogger>();
-          environmentLogger.LogEnvironment();
-        }
+        serviceProvider.GetRequiredService<EnvironmentLogger>().LogEnvironment();
 
         // EventLogger may not be registered, so GetService is used and a null result skips it.
         serviceProvider.GetService<EventLogger>()?.StartLogging();
@@ -132,9 +129,9 @@ namespace ElraLor.LiveSync.Revit
         var actApp = ServiceProvider.GetRequiredService<IActApp>();
         // Version.Parse throws if AssemblyVersion is not a valid version string. The catch below
         // logs that failure and aborts the rest of the late startup.
-        actApp.RegisterApp(LiveSyncNET.ActAppType.ElraLorRevitAxogramAPI,
-                           LiveSyncNET.ActAppVariant.Addon,
-                           LiveSyncNET.ActAppRole.Source,
+        actApp.RegisterApp(ActAppType.ElraLorRevitAxogramAPI,
+                           ActAppVariant.Addon,
+                           ActAppRole.Source,
                            Version.Parse(versionInformation.AssemblyVersion));
 
         var manager = ServiceProvider.GetRequiredService<LiveSyncManager>();

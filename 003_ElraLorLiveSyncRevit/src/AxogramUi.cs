@@ -103,15 +103,15 @@ public class AxogramUi : RevitLiveUi
             AvailabilityClassName = typeof(CommandAvailabilityAll).FullName
         };
 
-        var buttonPushButton = (PushButton) panel.AddItem(pushButtonData);
-        ButtonSetImage(buttonPushButton, iconType);
+        var button = (PushButton) panel.AddItem(pushButtonData);
+        ButtonSetImage(button, iconType);
         // Buttons created without a title get their tooltip later from the state update methods.
         if (!String.IsNullOrEmpty(tooltipTitle))
         {
-            ButtonSetToolTip(buttonPushButton, tooltipTitle, tooltipContent, tooltipContentExtra);
+            ButtonSetToolTip(button, tooltipTitle, tooltipContent, tooltipContentExtra);
         }
 
-        return buttonPushButton;
+        return button;
     }
 
     public override void OnShutdown(UIControlledApplication revitApp)

@@ -21,16 +21,16 @@ namespace ElraLor.LiveSync.Revit.Commands
         {
             // Single throws unless exactly one AxogramPluginForRevit is loaded; this happens
             // outside the try, so it is not logged.
-            var pluginAssembly = commandData.Application.LoadedApplications.OfType<AxogramPluginForRevit>().Single();
+            var plugin = commandData.Application.LoadedApplications.OfType<AxogramPluginForRevit>().Single();
             try
             {
-                var commandHandler = pluginAssembly.ServiceProvider.GetRequiredService<T>();
+                var commandHandler = plugin.ServiceProvider.GetRequiredService<T>();
 
                 return commandHandler.Execute();
             }
             catch (Exception ex)
             {
-                pluginAssembly.ServiceProvider.GetRequiredService<ILogger<T>>()
+                plugin.ServiceProvider.GetRequiredService<ILogger<T>>()
                           .LogError(ex, "Command execution failed");
 
                 return Result.Failed;
