@@ -45,7 +45,7 @@ namespace ElraLor.LiveSync.Revit
 		internal Action<Microsoft.Extensions.DependencyInjection.IServiceCollection> ConfigureServicesOverride { get; set; }
 
 		/// <summary>
-		/// Bootsrap
+		/// Bootstrap
 		/// </summary>
 		public Result OnStartup(UIControlledApplication application)
 		{
@@ -55,7 +55,7 @@ namespace ElraLor.LiveSync.Revit
 				GCHandle handle = default;
 				// Revit gives no UIApplication during OnStartup, so anything that needs it waits
 				// for this external event, which Revit runs later in a valid API context.
-				var lateStartCommand = ExternalEvent.Create(new LateStartEvent(app =>
+				var externalEvent = ExternalEvent.Create(new LateStartEvent(app =>
 				{
 					// Frees the pin as soon as the event fires; it fires only once because Raise
 					// is called once.
@@ -66,8 +66,8 @@ namespace ElraLor.LiveSync.Revit
 				// Pins the ExternalEvent so it is not collected before Revit fires it. The handle
 				// is assigned before Raise, so the callback frees the real handle and not the
 				// default one.
-				handle = GCHandle.Alloc(lateStartCommand);
-				lateStartCommand.Raise();
+				handle = GCHandle.Alloc(externalEvent);
+				externalEvent.Raise();
 				var services = new ServiceCollection();
 				services.AddSingleton(application);
 				services.AddSingleton(application.ControlledApplication);
@@ -93,7 +93,7 @@ namespace ElraLor.LiveSync.Revit
 
 			try
 			{
-                logger = serviceProvider.GetRequiredService<ILogger<LiveSyncPluginForRevit>>(); ;
+                logger = serviceProvider.GetRequiredService<ILogger<LiveSyncPluginForRevit>>();
 				logger.LogInformation("OnStartup");
 			}
 			catch (Exception exception)

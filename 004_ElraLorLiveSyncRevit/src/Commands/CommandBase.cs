@@ -20,18 +20,18 @@ namespace ElraLor.LiveSync.Revit.Commands
 		{
 			// Single throws if the plug-in is not loaded or is loaded more than once. This runs
 			// outside the try, so that exception is not logged here.
-			LiveSyncPluginForRevit pluginRevit = commandData.Application.LoadedApplications.OfType<LiveSyncPluginForRevit>().Single();
+			LiveSyncPluginForRevit plugin = commandData.Application.LoadedApplications.OfType<LiveSyncPluginForRevit>().Single();
 
 			try
 			{
 				// Resolution happens on every execution, so handler construction failures are
 				// caught and logged below.
-				T commandHandler = pluginRevit.ServiceProvider.GetRequiredService<T>();
+				T commandHandler = plugin.ServiceProvider.GetRequiredService<T>();
 				return commandHandler.Execute();
 			}
 			catch (System.Exception exception)
 			{
-                var logger = pluginRevit.ServiceProvider.GetRequiredService<ILogger<T>>();
+                var logger = plugin.ServiceProvider.GetRequiredService<ILogger<T>>();
 				logger.LogError(exception, "Command execution failed");
 				return Result.Failed;
 			}
