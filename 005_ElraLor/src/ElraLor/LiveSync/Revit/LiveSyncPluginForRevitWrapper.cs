@@ -62,10 +62,10 @@ public class LiveSyncPluginForRevitWrapper : IExternalApplication
     public static LiveSyncPluginForRevit FindApplication(ExternalApplicationArray applications)
     {
         var searchName = typeof(LiveSyncPluginForRevitWrapper).FullName;
-        var casted = applications.Cast<IExternalApplication>();
-        var thisApp = casted.SingleOrDefault(x => x.GetType().FullName == searchName);
-        return thisApp == null ? applications.OfType<LiveSyncPluginForRevit>().Single()
-            : (LiveSyncPluginForRevit)((dynamic)thisApp).Redirection;
+        var loadedApplications = applications.Cast<IExternalApplication>();
+        var loadedWrapper = loadedApplications.SingleOrDefault(x => x.GetType().FullName == searchName);
+        return loadedWrapper == null ? applications.OfType<LiveSyncPluginForRevit>().Single()
+            : (LiveSyncPluginForRevit)((dynamic)loadedWrapper).Redirection;
     }
     
     public Result OnStartup(UIControlledApplication application)

@@ -32,12 +32,11 @@ namespace ElraLor.LiveSync.Revit.Commands
             var application = LiveSyncPluginForRevitWrapper.FindApplication(commandData.Application.LoadedApplications);
             try
             {
-                var commandObj = application.ServiceProvider.GetRequiredService<T>();
-                return commandObj.Execute();
+                var commandHandler = application.ServiceProvider.GetRequiredService<T>();
+                return commandHandler.Execute();
             }
-            catch (Exception e)
+            catch (Exception ex)
             {
-                var ex = e;
                 var logger = application.ServiceProvider.GetRequiredService<Microsoft.Extensions.Logging.ILogger<T>>();
                 logger.LogError(ex, "Command execution failed");
                 return Result.Failed;
@@ -55,10 +54,10 @@ namespace ElraLor.LiveSync.Revit.Commands
             // The host instantiates this class from the default context, so it locates the wrapper
             // there and hops to the isolated assembly.
             var application = commandData.Application.LoadedApplications.OfType<LiveSyncPluginForRevitWrapper>().Single();
-            var x = application.Redirection;
+            var isolatedPlugin = application.Redirection;
             // Creates the CommandBase from the isolated assembly so T and the services it resolves
             // are the isolated context's types, not the default context's.
-            var reflected = x.GetType().Assembly.CreateInstance(typeof(CommandBase<T>).FullName!)!;
+            var reflected = isolatedPlugin.GetType().Assembly.CreateInstance(typeof(CommandBase<T>).FullName!)!;
             return ((IExternalCommand)reflected).Execute(commandData, ref message, elements);
         }
     }
