@@ -17,7 +17,7 @@ using Xunit;
 
 namespace ElraLor.LiveSync.Tests;
 
-/// <summary>Rules of the plug-in base (001), with the renderer stand-in as the receiving viewer.</summary>
+/// <summary>Rules of the plug-in base, with the renderer stand-in as the receiving viewer.</summary>
 [Collection("RevitHost")]
 public class PluginBaseTests
 {
